@@ -99,6 +99,9 @@ namespace WpfApplication1
 			// Registration and the message hook need a real window handle, which exists only once
 			// SourceInitialized has fired, so both wait for that event.
 			SourceInitialized += MainWindow_SourceInitialized;
+			// A window that is never shown gets no handle of its own; this creates it without
+			// showing the window and raises SourceInitialized.
+			new WindowInteropHelper(this).EnsureHandle();
 			System.Drawing.Icon Icon = Properties.Resources.Main;
 
 			// Set NotifyIcon properties.
