@@ -229,10 +229,10 @@ namespace WpfApplication1
                 // Extract the structure.
                 POWERBROADCAST_SETTING ps = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
 				
-				// This reads the four bytes that follow the marshaled structure size, casting
-				// lParam to Int32 on the way, and the result is not used afterwards.
+				// This reads the DataLength field at its own offset, which stays inside the
+				// notification and keeps the whole pointer, and the result is not used afterwards.
 				Int32 intDatalength =
-					(Int32)Marshal.PtrToStructure((IntPtr)((Int32)lParam+Marshal.SizeOf(ps)), typeof(Int32));
+					(Int32)Marshal.PtrToStructure(lParam + Marshal.OffsetOf(typeof(POWERBROADCAST_SETTING), "DataLength").ToInt32(), typeof(Int32));
 
 				// Process the GUID block.
 				if (ps.PowerSetting == this.GUID_LIDSWITCH_STATE_CHANGE)
