@@ -102,13 +102,12 @@ namespace WpfApplication1
 			// A window that is never shown gets no handle of its own; this creates it without
 			// showing the window and raises SourceInitialized.
 			new WindowInteropHelper(this).EnsureHandle();
-			System.Drawing.Icon Icon = Properties.Resources.Main;
 
 			// Set NotifyIcon properties.
 			this.TrayIcon = new System.Windows.Forms.NotifyIcon();
 			this.TrayIcon.BalloonTipIcon = System.Windows.Forms.ToolTipIcon.Info;
 			this.TrayIcon.Text = "Lock your laptop on lid close.";
-			this.TrayIcon.Icon = Icon;
+			this.TrayIcon.Icon = Properties.Resources.Main;
 
 			// Open NotifyIcon context menu when right-clicked.
 			this.TrayIconContextMenu = new System.Windows.Forms.ContextMenuStrip();
