@@ -149,15 +149,15 @@ namespace WpfApplication1
 			this.TrayIcon.ContextMenuStrip = this.TrayIconContextMenu;
 
 			// Set startup mark to checked if lnk file is found in startup folder
-			string AppName = "LidLocker.lnk";
+			string shortcutName = "LidLocker.lnk";
             string appFullPath = System.Windows.Forms.Application.StartupPath;
             string startupFolderFullPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Startup);
             // appShortcutToStartupFolderPath is computed here and never read; only the startup
             // folder path decides the checkmark.
-            string appShortcutToStartupFolderPath = Combine(appFullPath, AppName);
+            string appShortcutToStartupFolderPath = Combine(appFullPath, shortcutName);
             // The checkmark reflects whether the shortcut is in the startup folder at launch, so
             // it matches any entry made in an earlier session.
-            if (System.IO.File.Exists(Combine(startupFolderFullPath, AppName)))
+            if (System.IO.File.Exists(Combine(startupFolderFullPath, shortcutName)))
             {
                 this.StartWithWindowsMenuItem.Checked = true;
             }
