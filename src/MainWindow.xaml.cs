@@ -324,7 +324,7 @@ namespace WpfApplication1
                     {
                         File.Delete(startupFolderAppPath);
                     }
-                    catch (IOException ex)
+                    catch (IOException)
                     {
                         System.Windows.Forms.MessageBox.Show("Could not remove Windows startup entry.", "LidLocker", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
                         // Returning keeps the item checked, because the shortcut is still present
